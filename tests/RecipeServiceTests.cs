@@ -24,7 +24,7 @@ public class RecipeServiceTests : IDisposable
     [Fact]
     public void SavedRecipesAreListedReadRenamedAndDeleted()
     {
-        var step = new RecipeItem { Description = "Heat", CookTemp = 180, ProductTemp = 165, Hours = 1, Minutes = 30, MixerSpeed = 4, WaterVolume = 20 };
+        var step = new RecipeItem { Description = "Heat, then stir \"gently\"", CookTemp = 180, ProductTemp = 165, Hours = 1, Minutes = 30, MixerSpeed = 4, WaterVolume = 20 };
         _service.Save("Bread/Day 1", [step]);
         File.WriteAllText(Path.Combine(_recipes, "notes.txt"), Header + "no data here\n");
 
@@ -46,9 +46,11 @@ public class RecipeServiceTests : IDisposable
     [Fact]
     public void ImportStoresValidContentUnderAFreeNameAndRefusesInvalidContent()
     {
-        var content = Header + "\"Heat\",180,165,1,30,4,20\r\n";
+        var content = Header + "\"Heat\",\"180\",\"165\",\"1\",\"30\",\"4\",\"20\"\r\n";
 
         Assert.Equal("Soup.txt", _service.Import("C:/in/Soup.csv", content));
+        Assert.Equivalent(new RecipeItem { Description = "Heat", CookTemp = 180, ProductTemp = 165, Hours = 1, Minutes = 30, MixerSpeed = 4, WaterVolume = 20 },
+            _service.Get("Soup.txt")!.Items.Single());
         Assert.Equal("Soup_1.txt", _service.Import("Soup.txt", content));
         Assert.Equal(content, File.ReadAllText(Path.Combine(_recipes, "Soup_1.txt")));
 

@@ -135,7 +135,7 @@ namespace GalleRel.Desktop.Services
 
             var hasDataRows = lines.Skip(1).Any(line =>
             {
-                var l = line.Trim().Split(',');
+                var l = SplitFields(line.Trim());
                 // The header line itself fails this test because its second field is not a number.
                 return l.Length >= 7 && int.TryParse(l[1].Trim('"'), out _);
             });
@@ -172,7 +172,7 @@ namespace GalleRel.Desktop.Services
             // files always show up in GetAll once they hold at least one step.
             sb.AppendLine("\"DESCRIPTION\",\"COOK_TEMP\",\"PRODUCT_TEMP\",\"HOURS\",\"MINUTES\",\"MIXER_SPEED\",\"WATER_VOLUME\"");
             foreach (var item in items)
-                sb.AppendLine($"\"{item.Description}\",{item.CookTemp},{item.ProductTemp},{item.Hours},{item.Minutes},{item.MixerSpeed},{item.WaterVolume}");
+                sb.AppendLine($"\"{item.Description?.Replace("\"", "\"\"")}\",{item.CookTemp},{item.ProductTemp},{item.Hours},{item.Minutes},{item.MixerSpeed},{item.WaterVolume}");
             File.WriteAllText(path, sb.ToString(), new UTF8Encoding(false));
         }
 
@@ -191,7 +191,7 @@ namespace GalleRel.Desktop.Services
                 {
                     var l = dataLine.Trim();
                     if (string.IsNullOrEmpty(l)) continue;
-                    var parts = l.Split(',');
+                    var parts = SplitFields(l);
                     if (parts.Length >= 7 && int.TryParse(parts[1].Trim('"'), out _)) return true;
                 }
                 return false;
@@ -216,13 +216,13 @@ namespace GalleRel.Desktop.Services
             {
                 var trimmed = line.Trim();
                 if (string.IsNullOrEmpty(trimmed)) continue;
-                var parts = trimmed.Split(',');
-                // Fields are split on every comma, and rows with fewer than seven fields are
-                // skipped.
+                var parts = SplitFields(trimmed);
+                // Fields are split on commas outside double quotes, and rows with fewer than seven
+                // fields are skipped.
                 if (parts.Length < 7) continue;
                 items.Add(new RecipeItem
                 {
-                    Description  = parts[0].Trim('"'),
+                    Description  = parts[0],
                     CookTemp     = int.TryParse(parts[1], out int ct)  ? ct  : 0,
                     ProductTemp  = int.TryParse(parts[2], out int pt)  ? pt  : 0,
                     Hours        = int.TryParse(parts[3], out int h)   ? h   : 0,
@@ -232,6 +232,26 @@ namespace GalleRel.Desktop.Services
                 });
             }
             return items;
+        }
+
+        // A double quote opens a quoted field only at the start of a field and closes it only
+        // before a comma or the line's end; inside one, a doubled quote reads as one quote and
+        // commas are kept. The enclosing quotes are removed.
+        private static string[] SplitFields(string line)
+        {
+            var fields = new List<string>();
+            var field = new StringBuilder();
+            var quoted = false;
+            for (int i = 0; i < line.Length; i++)
+            {
+                var c = line[i];
+                if (quoted && c == '"' && i + 1 < line.Length && line[i + 1] == '"') { field.Append(c); i++; }
+                else if (c == '"' && (quoted ? i + 1 == line.Length || line[i + 1] == ',' : field.Length == 0)) quoted = !quoted;
+                else if (c == ',' && !quoted) { fields.Add(field.ToString()); field.Clear(); }
+                else field.Append(c);
+            }
+            fields.Add(field.ToString());
+            return fields.ToArray();
         }
     }
 }

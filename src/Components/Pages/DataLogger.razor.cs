@@ -499,7 +499,7 @@ public class DataLogger : ComponentBase
             pendingContent  = content;
             errorMsg        = null;
         }
-        catch (Exception ex) { errorMsg = "Could not open file: " + ex.Message; }
+        catch (Exception ex) { errorMsg = "Could not open file: " + ex.Message; StateHasChanged(); return; }
         StateHasChanged();
         Analyze();
     }

@@ -135,9 +135,9 @@ namespace GalleRel.Desktop.Services
 
             var hasDataRows = lines.Skip(1).Any(line =>
             {
-                var l = SplitFields(line.Trim());
+                var parts = SplitFields(line.Trim());
                 // The header line itself fails this test because its second field is not a number.
-                return l.Length >= 7 && int.TryParse(l[1].Trim('"'), out _);
+                return parts.Length >= 7 && int.TryParse(parts[1].Trim('"'), out _);
             });
             if (!hasDataRows)
                 throw new InvalidDataException("File has the correct header but no valid recipe data rows.");
@@ -189,9 +189,9 @@ namespace GalleRel.Desktop.Services
                 string? dataLine;
                 while ((dataLine = reader.ReadLine()) != null)
                 {
-                    var l = dataLine.Trim();
-                    if (string.IsNullOrEmpty(l)) continue;
-                    var parts = SplitFields(l);
+                    var trimmed = dataLine.Trim();
+                    if (string.IsNullOrEmpty(trimmed)) continue;
+                    var parts = SplitFields(trimmed);
                     if (parts.Length >= 7 && int.TryParse(parts[1].Trim('"'), out _)) return true;
                 }
                 return false;

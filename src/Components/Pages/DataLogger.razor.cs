@@ -294,7 +294,7 @@ public class DataLogger : ComponentBase
         builder.AddMarkupContent(132, "<span style=\"display:flex; align-items:center; gap:5px;\"><span style=\"width:12px;height:3px;background:#666;display:inline-block;border-radius:2px;\"></span>Product SP</span>\n                ");
         builder.OpenElement(133, "button");
         builder.AddAttribute(134, "class", "btn btn-ghost btn-sm");
-        builder.AddAttribute(135, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, PrintChart));
+        builder.AddAttribute(135, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ExportReport));
         builder.AddAttribute(136, "title", "Export Report as PDF");
         builder.AddMarkupContent(137, "<svg width=\"14\" height=\"14\" viewBox=\"0 0 24 24\" fill=\"none\" stroke=\"currentColor\" stroke-width=\"2\"><path d=\"M21 15v4a2 2 0 0 1-2 2H5a2 2 0 0 1-2-2v-4\"></path>\n                        <polyline points=\"7 10 12 15 17 10\"></polyline>\n                        <line x1=\"12\" y1=\"15\" x2=\"12\" y2=\"3\"></line></svg>\n                    Export\n                ");
         builder.CloseElement();
@@ -594,7 +594,7 @@ public class DataLogger : ComponentBase
         await JS.InvokeVoidAsync("clv_highlightPoint", index);
     }
 
-    private async Task PrintChart()
+    private async Task ExportReport()
     {
         if (vm is null || !vm.Entries.Any()) return;
 
